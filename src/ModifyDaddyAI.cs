@@ -583,13 +583,12 @@ namespace TameableDLLDP
                         }
 
                         threatRep = tracker.RepresentationForCreature(abstractCreature, true);
-                        return;
                     }
                 }
             }
 
             // When there is no threat, a gifted creature becomes both the threat and prey.
-            if(base.friendTracker.giftOfferedToMe != null)
+            if(threatRep == null && base.friendTracker.giftOfferedToMe != null)
             {
                 if(base.friendTracker.giftOfferedToMe.item is Creature cc)
                 {

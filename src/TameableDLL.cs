@@ -110,12 +110,11 @@ namespace TameableDLLDP{
                 // Iterates backwards because entries are removed with RemoveAt(i) inside the loop.
                 for (int i = self.eatCreatures.Count - 1; i >= 0; i--) {
                     if (self.eatCreatures[i].creature != null && self.eatCreatures[i].creature is Player) {
-                        // Below a community like of 0.48 the whole pass stops and every remaining
-                        // entry is left alone, including players earlier in the list.
+                        // A player below a community like of 0.48 is skipped and stays eaten.
                         if (self.room.world.game.session.creatureCommunities.LikeOfPlayer(TameableDLLExt.Daddies,
                                 self.room.world.RegionNumber,
                                 (self.eatCreatures[i].creature.State as PlayerState).playerNumber) < 0.48f) {
-                            return;
+                            continue;
                         }
                         // Each bulb and its leg are released from any chunk belonging to the
                         // spared player before the eat entry is removed, so nothing keeps pulling
@@ -267,8 +266,8 @@ namespace TameableDLLDP{
                 if (self.room.abstractRoom.gate && self.room.regionGate.mode == RegionGate.Mode.ClosingAirLock) {
                     ret = Player.ObjectGrabability.CantGrab;
                 }
-                // Any befriended creature with positive like can be picked up with one hand.
-                if (ai.friendTracker.friend != null && ai.currentLikeOfPlayer > 0.0f) {
+                // Otherwise any befriended creature with positive like can be picked up with one hand.
+                else if (ai.friendTracker.friend != null && ai.currentLikeOfPlayer > 0.0f) {
                     ret = Player.ObjectGrabability.OneHand;
                 }
             }
@@ -333,11 +332,11 @@ namespace TameableDLLDP{
             registed = true;
         }
         /// <summary>
-        /// The flag is not cleared here, so calling RegisterValues after this does nothing and the
-        /// fields stay null.
+        /// The flag is cleared here, so a later RegisterValues registers the values again.
         /// </summary>
         public static void UnregisterValues() {
             if (registed) {
+                registed = false;
                 followFriend.Unregister();
                 followFriend = null;
                 carryFriend.Unregister();
