@@ -2,20 +2,8 @@ using TameableDLLDP;
 using UnityEngine;
 using Xunit;
 
-public class FondnessTests
+public class FondnessTests : WithADaddy
 {
-    readonly Scene scene = new();
-    readonly Player player;
-    readonly DaddyLongLegs daddy;
-    readonly ModifyDaddyAI ai;
-
-    public FondnessTests()
-    {
-        player = scene.AddPlayer();
-        daddy = scene.AddDaddy();
-        ai = Scene.AI(daddy);
-    }
-
     SocialMemory.Relationship Fondness => Scene.Fondness(daddy, player);
 
     [Fact]

@@ -3,20 +3,8 @@ using TameableDLLDP;
 using Xunit;
 using Relationship = CreatureTemplate.Relationship;
 
-public class FriendTests
+public class FriendTests : WithADaddy
 {
-    readonly Scene scene = new();
-    readonly Player player;
-    readonly DaddyLongLegs daddy;
-    readonly ModifyDaddyAI ai;
-
-    public FriendTests()
-    {
-        player = scene.AddPlayer();
-        daddy = scene.AddDaddy();
-        ai = Scene.AI(daddy);
-    }
-
     static Relationship RelationshipOf(DaddyLongLegs daddy, AbstractCreature crit) => ((IUseARelationshipTracker)daddy.AI)
         .UpdateDynamicRelationship(new RelationshipTracker.DynamicRelationship(daddy.AI.tracker.RepresentationForCreature(crit, true)));
 
@@ -138,6 +126,12 @@ public class FriendTests
         Assert.Null(ai.carryPlayer);
 
         Scene.PressN(daddy);
+        (int layer, int grasps) during = (-1, -1);
+        On.FriendTracker.hook_Update probe = (orig, self) => { during = (player.collisionLayer, daddy.grabbedBy.Count); orig(self); };
+        On.FriendTracker.Update += probe;
+        daddy.Update(true);
+        On.FriendTracker.Update -= probe;
+        Assert.Equal((0, 0), during);
         Assert.Same(player, ai.carryPlayer);
         Assert.Equal(new[] { grasp }, daddy.grabbedBy);
         Assert.Equal(1, player.collisionLayer);

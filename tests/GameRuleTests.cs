@@ -4,18 +4,8 @@ using TameableDLLDP;
 using UnityEngine;
 using Xunit;
 
-public class GameRuleTests
+public class GameRuleTests : WithADaddy
 {
-    readonly Scene scene = new();
-    readonly Player player;
-    readonly DaddyLongLegs daddy;
-
-    public GameRuleTests()
-    {
-        player = scene.AddPlayer();
-        daddy = scene.AddDaddy();
-    }
-
     [Fact]
     public void DaddyWithAFriendStartsEatingAnOracleOnceWithTheSoundOfItsSize()
     {
@@ -129,7 +119,7 @@ public class GameRuleTests
         Assert.Equal(0.15f, glow.alpha, 3);
         Assert.Equal(1.15f, glow.scale, 3);
         Assert.Equal((1f, 1f, 1f), (glow.color.r, glow.color.g, glow.color.b));
-        Scene.AI(daddy).SocialEvent(SocialEventRecognizer.EventID.LethalAttack, player, daddy, null);
+        ai.SocialEvent(SocialEventRecognizer.EventID.LethalAttack, player, daddy, null);
         camera.DrawUpdate(1f);
         Assert.Equal((1f, 0f, 0f), (glow.color.r, glow.color.g, glow.color.b));
     }

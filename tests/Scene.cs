@@ -76,3 +76,18 @@ public class Scene
         daddy.Update(true);
     }
 }
+
+/// <summary>Tests in a scene with a player and a daddy.</summary>
+public abstract class WithADaddy
+{
+    protected readonly Scene scene = new();
+    protected readonly Player player;
+    protected readonly DaddyLongLegs daddy;
+    protected ModifyDaddyAI ai => Scene.AI(daddy);
+
+    protected WithADaddy()
+    {
+        player = scene.AddPlayer();
+        daddy = scene.AddDaddy();
+    }
+}
