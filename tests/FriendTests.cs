@@ -94,11 +94,16 @@ public class FriendTests : WithADaddy
     }
 
     [Fact]
-    public void WithNoThreatAnOfferedCreatureBecomesPrey()
+    public void WithNoThreatAnOfferedCreatureBecomesPreyButASpiderIsAlwaysAThreat()
     {
         scene.Befriend(daddy, player);
+        AbstractCreature spider = scene.Spawn(CreatureTemplate.Type.Spider, 8);
         Creature gift = scene.Kill(CreatureTemplate.Type.LizardTemplate, player);
         ai.SocialEvent(SocialEventRecognizer.EventID.ItemOffering, player, daddy, gift);
+        for (int i = 0; i < 3; i++) daddy.Update(true);
+        Assert.Null(ai.preyTracker.currentPrey);
+        spider.pos = new WorldCoordinate(0, 60, 5);
+        daddy.Update(true);
         daddy.Update(true);
         Assert.Same(gift.abstractCreature, ai.preyTracker.currentPrey.critRep.representedCreature);
     }
