@@ -58,8 +58,7 @@ public class FondnessTests : WithADaddy
     public void TestKeyCountsAsAGiftOncePerPress()
     {
         Input.held.Add(KeyCode.N);
-        daddy.Update(true);
-        daddy.Update(true);
+        Step(2);
         Assert.Equal(0.525f, Fondness.like, 3);
         Input.held.Remove(KeyCode.N);
         daddy.Update(true);

@@ -53,8 +53,7 @@ public class FriendTests : WithADaddy
         daddy.eatObjects.Add(new DaddyLongLegs.EatObject(player.mainBodyChunk, 0f));
         daddy.grasps[0] = new Creature.Grasp(daddy, player);
         player.grabbedBy.Add(daddy.grasps[0]);
-        daddy.Update(true);
-        daddy.Update(true);
+        Step(2);
         Assert.Equal(TameableDLLExt.followFriend, ai.behavior);
         Assert.Equal(new WorldCoordinate(0, 5, 5), daddy.abstractCreature.abstractAI.destination);
         Assert.Empty(daddy.eatObjects);
@@ -62,12 +61,10 @@ public class FriendTests : WithADaddy
         Assert.Empty(player.grabbedBy);
 
         player.abstractCreature.pos = new WorldCoordinate(0, 22, 5);
-        daddy.Update(true);
-        daddy.Update(true);
+        Step(2);
         Assert.Equal(new WorldCoordinate(0, 5, 5), daddy.abstractCreature.abstractAI.destination);
         player.abstractCreature.pos = new WorldCoordinate(1, 22, 5);
-        daddy.Update(true);
-        daddy.Update(true);
+        Step(2);
         Assert.Equal(player.abstractCreature.pos, daddy.abstractCreature.abstractAI.destination);
     }
 
@@ -77,19 +74,15 @@ public class FriendTests : WithADaddy
         scene.Befriend(daddy, player);
         AbstractCreature far = scene.Spawn(CreatureTemplate.Type.LizardTemplate, 30);
         AbstractCreature near = scene.Spawn(CreatureTemplate.Type.LizardTemplate, 12);
-        daddy.Update(true);
-        daddy.Update(true);
+        Step(2);
         Assert.Equal(near.pos, daddy.abstractCreature.abstractAI.destination);
 
         near.state.alive = false;
-        daddy.Update(true);
-        daddy.Update(true);
-        daddy.Update(true);
+        Step(3);
         Assert.Equal(far.pos, daddy.abstractCreature.abstractAI.destination);
 
         far.pos = new WorldCoordinate(0, 40, 5);
-        daddy.Update(true);
-        daddy.Update(true);
+        Step(2);
         Assert.Equal(player.abstractCreature.pos, daddy.abstractCreature.abstractAI.destination);
     }
 
@@ -100,11 +93,10 @@ public class FriendTests : WithADaddy
         AbstractCreature spider = scene.Spawn(CreatureTemplate.Type.Spider, 8);
         Creature gift = scene.Kill(CreatureTemplate.Type.LizardTemplate, player);
         ai.SocialEvent(SocialEventRecognizer.EventID.ItemOffering, player, daddy, gift);
-        for (int i = 0; i < 3; i++) daddy.Update(true);
+        Step(3);
         Assert.Null(ai.preyTracker.currentPrey);
         spider.pos = new WorldCoordinate(0, 60, 5);
-        daddy.Update(true);
-        daddy.Update(true);
+        Step(2);
         Assert.Same(gift.abstractCreature, ai.preyTracker.currentPrey.critRep.representedCreature);
     }
 
@@ -142,8 +134,7 @@ public class FriendTests : WithADaddy
         Assert.Equal(1, player.collisionLayer);
 
         player.input[0].IntVec = new IntVector2(1, 0);
-        daddy.Update(true);
-        daddy.Update(true);
+        Step(2);
         Assert.Equal(TameableDLLExt.carryFriend, ai.behavior);
         Assert.Equal(new WorldCoordinate(0, 21, 5), daddy.abstractCreature.abstractAI.destination);
         Assert.Equal(1f, daddy.mainBodyChunk.vel.x);

@@ -90,4 +90,10 @@ public abstract class WithADaddy
         player = scene.AddPlayer();
         daddy = scene.AddDaddy();
     }
+
+    /// <summary>Steps the daddy through frames updates.</summary>
+    protected void Step(int frames)
+    {
+        for (int i = 0; i < frames; i++) daddy.Update(true);
+    }
 }
