@@ -65,9 +65,7 @@ namespace TameableDLLDP
 
             if(base.friendTracker.friend != null)
             {
-                // Creatures that show little aggression toward the friend are left alone, so the
-                // daddy only attacks threats.
-                if(dRelation.trackerRep.representedCreature == base.friendTracker.friend.abstractCreature || (dRelation.trackerRep != null && dRelation.trackerRep.representedCreature != null && dRelation.trackerRep.representedCreature.abstractAI != null && dRelation.trackerRep.representedCreature.abstractAI.RealAI != null && dRelation.trackerRep.representedCreature.abstractAI.RealAI.CurrentPlayerAggression(base.friendTracker.friend.abstractCreature) < 0.2f))
+                if(dRelation.trackerRep.representedCreature == base.friendTracker.friend.abstractCreature)
                 {
                     return new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Ignores, 0f);
                 }
@@ -82,6 +80,12 @@ namespace TameableDLLDP
                 else if(threatRep != null && threatRep.representedCreature != null && dRelation.trackerRep.representedCreature == threatRep.representedCreature)
                 {
                     return new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Eats, 1f);
+                }
+                // Other creatures that show little aggression toward the friend are left alone, so
+                // the daddy only attacks threats.
+                else if(dRelation.trackerRep != null && dRelation.trackerRep.representedCreature != null && dRelation.trackerRep.representedCreature.abstractAI != null && dRelation.trackerRep.representedCreature.abstractAI.RealAI != null && dRelation.trackerRep.representedCreature.abstractAI.RealAI.CurrentPlayerAggression(base.friendTracker.friend.abstractCreature) < 0.2f)
+                {
+                    return new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Ignores, 0f);
                 }
             }
 
@@ -378,8 +382,12 @@ namespace TameableDLLDP
                     bool destinationSet = false;
 
 
+                    // Spiders, leeches and the offered gift stay the threat whatever aggression
+                    // their AI reports.
+                    bool alwaysThreat = threatRep.representedCreature != null && (threatRep.representedCreature.creatureTemplate.type == CreatureTemplate.Type.Spider || threatRep.representedCreature.creatureTemplate.type == CreatureTemplate.Type.Leech || threatRep.representedCreature.creatureTemplate.type == CreatureTemplate.Type.SeaLeech || (base.friendTracker.giftOfferedToMe != null && base.friendTracker.giftOfferedToMe.item == threatRep.representedCreature.realizedObject));
+
                     //Remove Enemy                    
-                    if(threatRep.deleteMeNextFrame || threatRep.representedCreature == null || threatRep.representedCreature.state.dead || threatRep.representedCreature.abstractAI.RealAI == null || threatRep.representedCreature.abstractAI.RealAI.CurrentPlayerAggression(base.friendTracker.friend.abstractCreature) <= 0.2f || Custom.DistLess(friendTracker.friend.abstractCreature.pos, threatRep.representedCreature.pos, 30f) == false)
+                    if(threatRep.deleteMeNextFrame || threatRep.representedCreature == null || threatRep.representedCreature.state.dead || threatRep.representedCreature.abstractAI.RealAI == null || (!alwaysThreat && threatRep.representedCreature.abstractAI.RealAI.CurrentPlayerAggression(base.friendTracker.friend.abstractCreature) <= 0.2f) || Custom.DistLess(friendTracker.friend.abstractCreature.pos, threatRep.representedCreature.pos, 30f) == false)
                     {
                         threatRep.Destroy();
                         threatRep = null;
@@ -566,7 +574,7 @@ namespace TameableDLLDP
                     }
 
                     // Only creatures within 30 tiles of the friend are threats.
-                    if (num > 0.1f && Custom.DistLess(friendTracker.friend.abstractCreature.pos, abstractCreature.pos, 30f))
+                    if (num > 0.2f && Custom.DistLess(friendTracker.friend.abstractCreature.pos, abstractCreature.pos, 30f))
                     {
 
                         if (threatRep != null)

@@ -38,7 +38,7 @@ public class FriendTests : WithADaddy
         AssertRelationship(Relationship.Type.Eats, 0.5f, RelationshipOf(daddy, gift));
         ai.SocialEvent(SocialEventRecognizer.EventID.ItemOffering, player, daddy, gift.realizedCreature);
         AssertRelationship(Relationship.Type.Eats, 1f, RelationshipOf(daddy, gift));
-        AbstractCreature prey = scene.Spawn(CreatureTemplate.Type.LizardTemplate, 70);
+        AbstractCreature prey = scene.Spawn(CreatureTemplate.Type.Spider, 70);
         ai.preyTracker.AddPrey(ai.tracker.RepresentationForCreature(prey, true));
         AssertRelationship(Relationship.Type.Eats, 1f, RelationshipOf(daddy, prey));
         AbstractCreature threat = scene.Spawn(CreatureTemplate.Type.LizardTemplate, 10);
@@ -95,6 +95,7 @@ public class FriendTests : WithADaddy
         ai.SocialEvent(SocialEventRecognizer.EventID.ItemOffering, player, daddy, gift);
         Step(3);
         Assert.Null(ai.preyTracker.currentPrey);
+        Assert.Equal(spider.pos, daddy.abstractCreature.abstractAI.destination);
         spider.pos = new WorldCoordinate(0, 60, 5);
         Step(2);
         Assert.Same(gift.abstractCreature, ai.preyTracker.currentPrey.critRep.representedCreature);
