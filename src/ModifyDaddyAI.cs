@@ -384,7 +384,7 @@ namespace TameableDLLDP
 
                     // Spiders, leeches and the offered gift stay the threat whatever aggression
                     // their AI reports.
-                    bool alwaysThreat = threatRep.representedCreature != null && (threatRep.representedCreature.creatureTemplate.type == CreatureTemplate.Type.Spider || threatRep.representedCreature.creatureTemplate.type == CreatureTemplate.Type.Leech || threatRep.representedCreature.creatureTemplate.type == CreatureTemplate.Type.SeaLeech || (base.friendTracker.giftOfferedToMe != null && base.friendTracker.giftOfferedToMe.item == threatRep.representedCreature.realizedObject));
+                    bool alwaysThreat = threatRep.representedCreature != null && (AlwaysHostile(threatRep.representedCreature.creatureTemplate.type) || (base.friendTracker.giftOfferedToMe != null && base.friendTracker.giftOfferedToMe.item == threatRep.representedCreature.realizedObject));
 
                     //Remove Enemy                    
                     if(threatRep.deleteMeNextFrame || threatRep.representedCreature == null || threatRep.representedCreature.state.dead || threatRep.representedCreature.abstractAI.RealAI == null || (!alwaysThreat && threatRep.representedCreature.abstractAI.RealAI.CurrentPlayerAggression(base.friendTracker.friend.abstractCreature) <= 0.2f) || Custom.DistLess(friendTracker.friend.abstractCreature.pos, threatRep.representedCreature.pos, 30f) == false)
@@ -539,6 +539,12 @@ namespace TameableDLLDP
 
 
 
+        // Spiders and leeches are always treated as hostile, whatever their AI reports.
+        private static bool AlwaysHostile(CreatureTemplate.Type type)
+        {
+            return type == CreatureTemplate.Type.Spider || type == CreatureTemplate.Type.Leech || type == CreatureTemplate.Type.SeaLeech;
+        }
+
         public void UpdateThreat()
         {
             if(base.friendTracker.friend == null)
@@ -568,7 +574,7 @@ namespace TameableDLLDP
                     }
 
                     // These types are always treated as hostile, whatever their AI reports.
-                    if(abstractCreature.creatureTemplate.type == CreatureTemplate.Type.Spider || abstractCreature.creatureTemplate.type == CreatureTemplate.Type.Leech || abstractCreature.creatureTemplate.type == CreatureTemplate.Type.SeaLeech)
+                    if(AlwaysHostile(abstractCreature.creatureTemplate.type))
                     {
                         num = 1f;
                     }
