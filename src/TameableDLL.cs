@@ -149,8 +149,8 @@ namespace TameableDLLDP{
             RelationshipTracker.DynamicRelationship dRelation) {
             // The AI subclass can override the relationship; a null result falls back to the
             // original logic.
-            if (self is ModifyDaddyAI) {
-                CreatureTemplate.Relationship? relationship = (self as ModifyDaddyAI).UpdateDynamicRelationship(dRelation);
+            if (self is ModifyDaddyAI ai) {
+                CreatureTemplate.Relationship? relationship = ai.UpdateDynamicRelationship(dRelation);
                 if (relationship.HasValue) {
                     return relationship.Value;
                 }
@@ -174,11 +174,11 @@ namespace TameableDLLDP{
                     }
                     if (!alreadyEating) {
                         if (self.graphicsModule != null) {
-                            if (otherObject is IDrawable) {
-                                self.graphicsModule.AddObjectToInternalContainer(otherObject as IDrawable, 0);
+                            if (otherObject is IDrawable drawable) {
+                                self.graphicsModule.AddObjectToInternalContainer(drawable, 0);
                             }
                             else if (otherObject.graphicsModule != null) {
-                                self.graphicsModule.AddObjectToInternalContainer(otherObject.graphicsModule as IDrawable, 0);
+                                self.graphicsModule.AddObjectToInternalContainer(otherObject.graphicsModule, 0);
                             }
                         }
                         // The stored distance is measured from the middle of the body to the
@@ -195,8 +195,7 @@ namespace TameableDLLDP{
             if (self.eatObjects.Count > 0) {
                 for (int i = 0; i < self.eatObjects.Count; i++) {
                     if (self.eatObjects[i].chunk.owner == otherObject) {
-                        if (self.eatObjects[i].chunk.owner is Creature) {
-                            Creature creature = self.eatObjects[i].chunk.owner as Creature;
+                        if (self.eatObjects[i].chunk.owner is Creature creature) {
                             if (creature.killTag != null && creature.killTag.creatureTemplate.type == CreatureTemplate.Type.Slugcat) {
                                 (self.AI as ModifyDaddyAI).ChangeDaddyLike(0.3f, creature.killTag);
                             }
@@ -260,8 +259,8 @@ namespace TameableDLLDP{
 
         private Player.ObjectGrabability Player_Grabability(On.Player.orig_Grabability orig, Player self, PhysicalObject obj) {
             Player.ObjectGrabability ret = orig(self, obj);
-            if (obj is DaddyLongLegs) {
-                ModifyDaddyAI ai = ((obj as DaddyLongLegs).AI as ModifyDaddyAI);
+            if (obj is DaddyLongLegs daddy) {
+                ModifyDaddyAI ai = daddy.AI as ModifyDaddyAI;
                 //in a tight spot, unnattach from player
                 if (self.room.abstractRoom.gate && self.room.regionGate.mode == RegionGate.Mode.ClosingAirLock) {
                     ret = Player.ObjectGrabability.CantGrab;
@@ -286,7 +285,7 @@ namespace TameableDLLDP{
                         return;
                     }
                     else if (self.creature != null && self.creature.room != null) {
-                        DaddyLongLegs leggs = ((self.AI as ModifyDaddyAI).daddy as DaddyLongLegs);
+                        DaddyLongLegs leggs = (self.AI as ModifyDaddyAI).daddy;
                         for (int i = 0; i < leggs.tentacles.Length; i++) {
                             // A gift only counts as received once one of the tentacles is holding
                             // that exact item.
