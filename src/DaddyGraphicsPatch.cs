@@ -27,22 +27,22 @@ namespace TameableDLLDP
 
         private static void DaddyGraphics_AddToContainer(On.DaddyGraphics.orig_AddToContainer orig, DaddyGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
         {
-            orig.Invoke(self, sLeaser, rCam, newContatiner);
+            orig(self, sLeaser, rCam, newContatiner);
             // Runs after the original so the mark is moved to the foreground even when the game
             // re-parents all sprites.
-            if(modules.TryGetValue(self, out DaddyGraphicsModule i))
+            if(modules.TryGetValue(self, out DaddyGraphicsModule module))
             {
-                i.AddToContainer(self, sLeaser, rCam, newContatiner);
+                module.AddToContainer(self, sLeaser, rCam, newContatiner);
             }
         }
 
         private static void DaddyGraphics_DrawSprites(On.DaddyGraphics.orig_DrawSprites orig, DaddyGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
         {
-            orig.Invoke(self, sLeaser, rCam, timeStacker, camPos);
+            orig(self, sLeaser, rCam, timeStacker, camPos);
             
-            if(modules.TryGetValue(self, out DaddyGraphicsModule i))
+            if(modules.TryGetValue(self, out DaddyGraphicsModule module))
             {
-                i.DrawSprites(self, sLeaser, rCam, timeStacker, camPos);
+                module.DrawSprites(self, sLeaser, rCam, timeStacker, camPos);
             }
         }
 
@@ -53,18 +53,18 @@ namespace TameableDLLDP
         private static void DaddyGraphics_InitiateSprites(On.DaddyGraphics.orig_InitiateSprites orig, DaddyGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
         {
             
-            if(modules.TryGetValue(self, out DaddyGraphicsModule i))
+            if(modules.TryGetValue(self, out DaddyGraphicsModule module))
             {
-                i.markStartIndex = -1;
+                module.markStartIndex = -1;
             }
 
             // The original builds the sprite array, so the mark is appended only afterwards and
             // its start index equals the original length.
-            orig.Invoke(self, sLeaser, rCam);
+            orig(self, sLeaser, rCam);
 
-            if (i != null)
+            if (module != null)
             {
-                i.InitiateSprites(self, sLeaser, rCam);
+                module.InitiateSprites(self, sLeaser, rCam);
             }
 
             
@@ -72,7 +72,7 @@ namespace TameableDLLDP
 
         private static void DaddyGraphics_ctor(On.DaddyGraphics.orig_ctor orig, DaddyGraphics self, PhysicalObject ow)
         {
-            orig.Invoke(self, ow);
+            orig(self, ow);
             // Add throws if the key already exists, so this relies on the constructor running once
             // per graphics object.
             modules.Add(self, new DaddyGraphicsModule(self));
@@ -141,10 +141,10 @@ namespace TameableDLLDP
                 DaddyLongLegs daddy = self.daddy;
                 ModifyDaddyAI ai = self.daddy.AI as ModifyDaddyAI;
                 Color color = self.EffectColor;
-                Color c = Color.Lerp(color, Color.white, ai.flashWhite);
-                c = Color.Lerp(c, Color.red, ai.flashRed);
+                Color glowColor = Color.Lerp(color, Color.white, ai.flashWhite);
+                glowColor = Color.Lerp(glowColor, Color.red, ai.flashRed);
 
-                Color d = Color.Lerp(c, Color.white, 0.3f);
+                Color squareColor = Color.Lerp(glowColor, Color.white, 0.3f);
 
 
 
@@ -155,19 +155,19 @@ namespace TameableDLLDP
                 
 
 
-                Vector2 vector = Vector2.Lerp(daddy.mainBodyChunk.lastPos, daddy.mainBodyChunk.pos, timeStacker) - camPos;
+                Vector2 markPos = Vector2.Lerp(daddy.mainBodyChunk.lastPos, daddy.mainBodyChunk.pos, timeStacker) - camPos;
                 // Raised three body radii above the main chunk so the mark sits clear of the body.
-                vector += Vector2.up * 3f * daddy.mainBodyChunk.rad;
+                markPos += Vector2.up * 3f * daddy.mainBodyChunk.rad;
                 
 
 
-                sLeaser.sprites[markStartIndex + 1].SetPosition(vector);
-                sLeaser.sprites[markStartIndex + 1].color = d;
+                sLeaser.sprites[markStartIndex + 1].SetPosition(markPos);
+                sLeaser.sprites[markStartIndex + 1].color = squareColor;
                 sLeaser.sprites[markStartIndex + 1].alpha = this.alpha;
 
 
-                sLeaser.sprites[markStartIndex].SetPosition(vector);
-                sLeaser.sprites[markStartIndex].color = c;
+                sLeaser.sprites[markStartIndex].SetPosition(markPos);
+                sLeaser.sprites[markStartIndex].color = glowColor;
                 sLeaser.sprites[markStartIndex].alpha = this.alpha;
                 // The glow grows from scale 1 when invisible to 2 at full fondness.
                 sLeaser.sprites[markStartIndex].scale = 1f + this.alpha;
