@@ -40,7 +40,7 @@ namespace TameableDLLDP
         public void GiftRecieved(SocialEventRecognizer.OwnedItemOnGround gift)
         {
             // Only creature gifts count. Any other item is ignored.
-            if (gift.item is Creature cc)
+            if (gift.item is Creature)
             {
                 Debug.Log("Change Daddy like");
                 ChangeDaddyLike(0.7f, gift.owner.abstractCreature);
@@ -54,10 +54,10 @@ namespace TameableDLLDP
 
             if(dRelation.trackerRep.representedCreature.creatureTemplate.type == CreatureTemplate.Type.Slugcat)
             {
-                float LikeOfPlayer = this.LikeOfPlayer(dRelation.trackerRep);
+                float likeOfPlayer = this.LikeOfPlayer(dRelation.trackerRep);
                 // 0.48 is the same threshold used in CurrentPlayerAggression and as the zero point
                 // of currentLikeOfPlayer, so the mark appears just as the daddy stops hostility.
-                if(LikeOfPlayer > 0.48f)
+                if(likeOfPlayer > 0.48f)
                 {
                     return new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Ignores, 0f);
                 }
@@ -178,23 +178,23 @@ namespace TameableDLLDP
 
                     if(base.friendTracker.friend != null)
                     {
-                        PreyTracker.TrackedPrey offender = preyTracker.prey.Find((PreyTracker.TrackedPrey x) =>
+                        PreyTracker.TrackedPrey friendPrey = preyTracker.prey.Find((PreyTracker.TrackedPrey x) =>
                         {
                             return x.critRep.representedCreature == friendTracker.friend.abstractCreature;
                         });
 
-                        if (offender != null)
+                        if (friendPrey != null)
                         {
                             preyTracker.ForgetPrey(friendTracker.friend.abstractCreature);
                         } 
                     }
 
 
-                    foreach(var i in daddy.tentacles)
+                    foreach(var tentacle in daddy.tentacles)
                     {
-                        if(i.grabChunk != null && i.grabChunk.owner == player.realizedCreature)
+                        if(tentacle.grabChunk != null && tentacle.grabChunk.owner == player.realizedCreature)
                         {
-                            i.grabChunk = null;
+                            tentacle.grabChunk = null;
                         }
                     }
                     
@@ -222,18 +222,18 @@ namespace TameableDLLDP
         /// </summary>
         public float LikeOfPlayer(Tracker.CreatureRepresentation player)
         {
-            float num = 0;
+            float like = 0;
             if(player == null)
             {
                 return 0f;
             }
 
-            num = this.creature.world.game.session.creatureCommunities.LikeOfPlayer(TameableDLLExt.Daddies, this.creature.world.RegionNumber, (player.representedCreature.state as PlayerState).playerNumber);
-            SocialMemory.Relationship orInitiateRelationship = this.creature.state.socialMemory.GetOrInitiateRelationship(player.representedCreature.ID);
+            like = this.creature.world.game.session.creatureCommunities.LikeOfPlayer(TameableDLLExt.Daddies, this.creature.world.RegionNumber, (player.representedCreature.state as PlayerState).playerNumber);
+            SocialMemory.Relationship relationship = this.creature.state.socialMemory.GetOrInitiateRelationship(player.representedCreature.ID);
 
-            num = Mathf.Lerp(num, orInitiateRelationship.like, orInitiateRelationship.know);
-            currentLikeOfPlayer = Mathf.InverseLerp(0.48f, 1f, num);
-            return num;
+            like = Mathf.Lerp(like, relationship.like, relationship.know);
+            currentLikeOfPlayer = Mathf.InverseLerp(0.48f, 1f, like);
+            return like;
         }
 
 
@@ -262,7 +262,7 @@ namespace TameableDLLDP
             // Behavior is recomputed every frame from idle down, so the previous frame's behavior
             // never carries over.
             behavior = DaddyAI.Behavior.Idle;
-            int idle = 0;
+            int friendBehavior = 0;
             
             AIModule highestUtilityModule = base.utilityComparer.HighestUtilityModule();
 
@@ -293,14 +293,14 @@ namespace TameableDLLDP
                                 if(noInputCounter > 0)
                                 {
                                     behavior = TameableDLLExt.carryFriend;
-                                    idle = 1;
+                                    friendBehavior = 1;
                                 }
                                 
                             }
                             else
                             {
                                 behavior = TameableDLLExt.followFriend;
-                                idle = 2;
+                                friendBehavior = 2;
                             }
 
 
@@ -502,16 +502,16 @@ namespace TameableDLLDP
             
 
             // The base update may overwrite behavior, so the custom friend behaviors are restored
-            // afterwards from idle.
+            // afterwards from friendBehavior.
             base.Update();
 
 
 
-            if (idle == 1)
+            if (friendBehavior == 1)
             {
                 behavior = TameableDLLExt.carryFriend;
             }
-            else if (idle == 2)
+            else if (friendBehavior == 2)
             {
                 behavior = TameableDLLExt.followFriend;
             }
@@ -562,25 +562,25 @@ namespace TameableDLLDP
                 }
                 else if (friendTracker.Urgency > 0.2f && abstractCreature.creatureTemplate.dangerousToPlayer > 0f && abstractCreature != friendTracker.friend.abstractCreature && abstractCreature.state.alive && abstractCreature.realizedCreature != null && abstractCreature.abstractAI != null && abstractCreature.abstractAI.RealAI != null)
                 {
-                    float num = 0f;
+                    float aggression = 0f;
 
                     try
                     {
-                        num = abstractCreature.abstractAI.RealAI.CurrentPlayerAggression(friendTracker.friend.abstractCreature);
+                        aggression = abstractCreature.abstractAI.RealAI.CurrentPlayerAggression(friendTracker.friend.abstractCreature);
                     }
                     catch 
                     {
-                        num = -1f;
+                        aggression = -1f;
                     }
 
                     // These types are always treated as hostile, whatever their AI reports.
                     if(AlwaysHostile(abstractCreature.creatureTemplate.type))
                     {
-                        num = 1f;
+                        aggression = 1f;
                     }
 
                     // Only creatures within 30 tiles of the friend are threats.
-                    if (num > 0.2f && Custom.DistLess(friendTracker.friend.abstractCreature.pos, abstractCreature.pos, 30f))
+                    if (aggression > 0.2f && Custom.DistLess(friendTracker.friend.abstractCreature.pos, abstractCreature.pos, 30f))
                     {
 
                         if (threatRep != null)
@@ -604,10 +604,10 @@ namespace TameableDLLDP
             // When there is no threat, a gifted creature becomes both the threat and prey.
             if(threatRep == null && base.friendTracker.giftOfferedToMe != null)
             {
-                if(base.friendTracker.giftOfferedToMe.item is Creature cc)
+                if(base.friendTracker.giftOfferedToMe.item is Creature giftCreature)
                 {
-                    threatRep = tracker.RepresentationForCreature(cc.abstractCreature, true);
-                    preyTracker.AddPrey(tracker.RepresentationForCreature(cc.abstractCreature, true));
+                    threatRep = tracker.RepresentationForCreature(giftCreature.abstractCreature, true);
+                    preyTracker.AddPrey(tracker.RepresentationForCreature(giftCreature.abstractCreature, true));
                 }
             }
             
